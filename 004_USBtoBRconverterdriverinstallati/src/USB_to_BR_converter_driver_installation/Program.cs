@@ -164,12 +164,12 @@ namespace ConsoleApplication3
 
             try
             {
-                if (System.IO.File.Exists(Converter_folder + " \\USB_2_BR_user_manual.pdf "))
+                if (System.IO.File.Exists(Converter_folder + "\\USB_2_BR_user_manual.pdf"))
                 {
-                    System.IO.File.Delete(Converter_folder + " \\USB_2_BR_user_manual.pdf ");
+                    System.IO.File.Delete(Converter_folder + "\\USB_2_BR_user_manual.pdf");
                 }
 
-                System.IO.File.Copy("Configuration_Tools\\USB_2_BR_user_manual.pdf", Converter_folder + " \\USB_2_BR_user_manual.pdf");
+                System.IO.File.Copy("Configuration_Tools\\USB_2_BR_user_manual.pdf", Converter_folder + "\\USB_2_BR_user_manual.pdf");
             }
             catch (Exception e)
             {
