@@ -266,6 +266,11 @@ namespace WindowsFormsApplication2
                                 Console.WriteLine(MyUsbDevice.Info.ToString());
                             }
                         }
+
+                        if (MyUsbDevice != null && MyUsbDevice.Info.SerialString != my_serial_number)
+                        {
+                            MyUsbDevice = null; // no device has this serial number: the last one opened is not it
+                        }
                     }
                 }
              
