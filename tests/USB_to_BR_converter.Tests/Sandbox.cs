@@ -47,11 +47,18 @@ namespace USB_to_BR_converter.Tests
             return path;
         }
 
-        // Starts a program of the suite under mono, in this folder, as its users start it.
+        // Starts a program of the suite, in this folder, as its users start it. Mono names a process after the runtime's file,
+        // so the runtime is a copy named after the program: then Process.GetProcessesByName finds it by its own name.
         public Process Start(string program, string arguments = "")
         {
+            string runtime = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "runtime", program);
+            if (!File.Exists(runtime))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(runtime));
+                File.Copy("/usr/bin/mono-sgen", runtime);
+            }
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program + ".exe");
-            return Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { WorkingDirectory = Folder, UseShellExecute = false });
+            return Process.Start(new ProcessStartInfo(runtime, "\"" + exe + "\" " + arguments) { WorkingDirectory = Folder, UseShellExecute = false });
         }
 
         public static bool WaitFor(Func<bool> condition, int seconds = 30)

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -12,7 +13,7 @@ namespace USB_to_BR_converter.Tests
             "install-filter-win.exe", "uninstall_from_windows_startup.exe", "uninstall_usb_br_converter.exe" };
 
         [Fact]
-        public void Uninstall_deletes_the_startup_entry_each_installed_file_and_the_installation_folder()
+        public void Uninstall_ends_the_config_tool_and_deletes_its_startup_entry_each_installed_file_and_the_installation_folder()
         {
             using (Sandbox sandbox = new Sandbox())
             {
@@ -23,9 +24,11 @@ namespace USB_to_BR_converter.Tests
                 }
                 sandbox.Write("\\USB_to_BR_config_tool.exe");
                 sandbox.Write("other.txt");
+                Process config_tool = sandbox.Start("USB_to_BR_config_tool");
 
                 Assert.True(sandbox.Start("uninstall_usb_br_converter").WaitForExit(30000));
 
+                Assert.True(config_tool.WaitForExit(10000));
                 Assert.Equal(new[] { sandbox.Here("app"), sandbox.Here("bus"), sandbox.Here("other.txt") }, Directory.GetFileSystemEntries(sandbox.Folder).OrderBy(entry => entry));
                 Assert.Equal("", sandbox.Log);
             }
