@@ -49,11 +49,6 @@ namespace USB_to_BR_converter.Tests
             return Tray_apps().Values.OrderBy(serial => serial, StringComparer.Ordinal).SequenceEqual(serials);
         }
 
-        static string Plug(Sandbox sandbox, string device)
-        {
-            return sandbox.Write("bus/" + device);
-        }
-
         // Runs the config tool in the sandbox, then ends it and the tray apps.
         static void With_config_tool(Sandbox sandbox, Action run)
         {
@@ -83,9 +78,9 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                string first = Plug(sandbox, "0424-9E00-SN 1");
-                string second = Plug(sandbox, "0424-9E00-SN2");
-                string not_a_converter = Plug(sandbox, "046D-C077-SN3");
+                string first = sandbox.Write("bus/0424-9E00-SN 1");
+                string second = sandbox.Write("bus/0424-9E00-SN2");
+                string not_a_converter = sandbox.Write("bus/046D-C077-SN3");
 
                 With_config_tool(sandbox, () =>
                 {
@@ -103,13 +98,13 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                string first = Plug(sandbox, "0424-9E00-SN1");
+                string first = sandbox.Write("bus/0424-9E00-SN1");
 
                 With_config_tool(sandbox, () =>
                 {
                     Assert_configured(first);
-                    Plug(sandbox, "046D-C077-SN3");
-                    string second = Plug(sandbox, "0424-9E00-SN2");
+                    sandbox.Write("bus/046D-C077-SN3");
+                    string second = sandbox.Write("bus/0424-9E00-SN2");
 
                     Assert.True(Sandbox.WaitFor(() => Tray_apps_are("SN1", "SN2")));
                     Assert_configured(second);
@@ -122,8 +117,8 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                string first = Plug(sandbox, "0424-9E00-SN1");
-                string second = Plug(sandbox, "0424-9E00-SN2");
+                string first = sandbox.Write("bus/0424-9E00-SN1");
+                string second = sandbox.Write("bus/0424-9E00-SN2");
 
                 With_config_tool(sandbox, () =>
                 {

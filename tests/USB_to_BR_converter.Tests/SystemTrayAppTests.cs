@@ -28,11 +28,6 @@ namespace USB_to_BR_converter.Tests
             return sandbox;
         }
 
-        static string Plug(Sandbox sandbox, string device)
-        {
-            return sandbox.Write("bus/" + device);
-        }
-
         static T Field<T>(Form1 form, string name)
         {
             return (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -69,9 +64,9 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                string converter = Plug(sandbox, "0424-9E00-SN1");
-                string other_converter = Plug(sandbox, "0424-9E00-SN2");
-                string not_a_converter = Plug(sandbox, "046D-C077-SN1");
+                string converter = sandbox.Write("bus/0424-9E00-SN1");
+                string other_converter = sandbox.Write("bus/0424-9E00-SN2");
+                string not_a_converter = sandbox.Write("bus/046D-C077-SN1");
 
                 Process tray_app = sandbox.Start("USB_to_BR_system_tray_app", "SN1");
                 try
@@ -94,7 +89,7 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                string converter = Plug(sandbox, "0424-9E00-USB to BR converter");
+                string converter = sandbox.Write("bus/0424-9E00-USB to BR converter");
 
                 Process tray_app = sandbox.Start("USB_to_BR_system_tray_app");
 
@@ -110,7 +105,7 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = With_config("SN0 Master", "SN1 Slave", "SN2 Master"))
             {
-                string converter = Plug(sandbox, "0424-9E00-SN1");
+                string converter = sandbox.Write("bus/0424-9E00-SN1");
 
                 using (Form1 form = new Form1("SN1"))
                 {
@@ -129,7 +124,7 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = With_config("SN0 Slave", "SN2 Slave"))
             {
-                string converter = Plug(sandbox, "0424-9E00-SN1");
+                string converter = sandbox.Write("bus/0424-9E00-SN1");
 
                 using (new Form1("SN1"))
                 {
@@ -149,8 +144,8 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = With_config("SN0 " + mode_before, "SN1 " + mode_before, "SN2 " + mode_before))
             {
-                string converter = Plug(sandbox, "0424-9E00-SN1");
-                string other_converter = Plug(sandbox, "0424-9E00-SN2");
+                string converter = sandbox.Write("bus/0424-9E00-SN1");
+                string other_converter = sandbox.Write("bus/0424-9E00-SN2");
 
                 using (Form1 form = new Form1("SN1"))
                 {
@@ -169,8 +164,8 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                string other_converter = Plug(sandbox, "0424-9E00-SN1");
-                string not_a_converter = Plug(sandbox, "046D-C077-SN2");
+                string other_converter = sandbox.Write("bus/0424-9E00-SN1");
+                string not_a_converter = sandbox.Write("bus/046D-C077-SN2");
 
                 List<string> message_boxes = Closing_message_boxes(() => new Form1("SN3").Dispose());
 
@@ -185,7 +180,7 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                Plug(sandbox, "0424-9E00-SN1");
+                sandbox.Write("bus/0424-9E00-SN1");
                 // Process.Start maps AppData\USB_BR_Converter\USB_2_BR_user_manual.pdf to this path; a script there stands in for the PDF reader.
                 string manual = sandbox.Write("app/USB_BR_Converter/USB_2_BR_user_manual.pdf", "#!/bin/sh\ntouch \"$0.opened\"\n");
 
@@ -207,7 +202,7 @@ namespace USB_to_BR_converter.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                Plug(sandbox, "0424-9E00-SN1");
+                sandbox.Write("bus/0424-9E00-SN1");
                 List<bool> visible = new List<bool>();
                 NotifyIcon tray_icon = null;
                 int ticks_after_quit = -1;
