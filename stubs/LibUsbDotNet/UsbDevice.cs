@@ -13,6 +13,7 @@ namespace LibUsbDotNet
     public class UsbDevice
     {
         private readonly UsbRegistry mUsbRegistry;
+        private bool mOpen = true;
 
         internal UsbDevice(UsbRegistry usbRegistry)
         {
@@ -53,10 +54,18 @@ namespace LibUsbDotNet
             return usbDevice;
         }
 
+        // A closed device answers no more requests.
+        public bool Close()
+        {
+            bool was_open = mOpen;
+            mOpen = false;
+            return was_open;
+        }
+
         // String descriptor 3 is the serial number.
         public bool GetString(out string stringData, short langId, byte stringIndex)
         {
-            stringData = stringIndex == 3 ? mUsbRegistry.SerialNumber : null;
+            stringData = mOpen && stringIndex == 3 ? mUsbRegistry.SerialNumber : null;
             return stringData != null;
         }
 
@@ -66,7 +75,7 @@ namespace LibUsbDotNet
         {
             lengthTransferred = 0;
             string path = mUsbRegistry.DevicePath;
-            if (!File.Exists(path))
+            if (!mOpen || !File.Exists(path))
             {
                 return false;
             }

@@ -135,6 +135,24 @@ namespace USB_to_BR_converter.Tests
             }
         }
 
+        [Fact]
+        public void On_first_run_without_the_AppData_folder_the_converter_is_set_to_Master_and_the_failure_is_logged()
+        {
+            using (Sandbox sandbox = new Sandbox())
+            {
+                string converter = sandbox.Write("bus/0424-9E00-SN1");
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sandbox.Here("first_run/app"));
+
+                using (new Form1("SN1"))
+                {
+                }
+
+                Assert.Equal(Sequence("Master"), File.ReadAllLines(converter));
+                Assert.Contains("System tray: Didn't find the config file and was not able to create it afterwards --> System.IO.DirectoryNotFoundException",
+                    Sandbox.ReadOrEmpty(sandbox.Here("first_run/app\\USB_BR_Converter\\log.txt")));
+            }
+        }
+
         [Theory]
         [InlineData("button1", "Slave", "Master")]
         [InlineData("set_to_master", "Slave", "Master")]

@@ -234,6 +234,8 @@ namespace WindowsFormsApplication2
                             }
                             Console.WriteLine(MyUsbDevice.Info.SerialString);
                             Console.WriteLine(MyUsbDevice.Info.ToString());
+                            MyUsbDevice.Close();
+                            MyUsbDevice = null;
                         }
                     }
                 }
@@ -264,12 +266,9 @@ namespace WindowsFormsApplication2
                                 }
                                 Console.WriteLine(MyUsbDevice.Info.SerialString);
                                 Console.WriteLine(MyUsbDevice.Info.ToString());
+                                MyUsbDevice.Close();
+                                MyUsbDevice = null;
                             }
-                        }
-
-                        if (MyUsbDevice != null && MyUsbDevice.Info.SerialString != my_serial_number)
-                        {
-                            MyUsbDevice = null; // no device has this serial number: the last one opened is not it
                         }
                     }
                 }
@@ -294,6 +293,7 @@ namespace WindowsFormsApplication2
             int length_transferred;
 
             success = MyUsbDevice.ControlTransfer(ref setup_packet, buffer, bytes.Length, out length_transferred);
+            MyUsbDevice.Close();
 
 
             Console.WriteLine("Writing register " + register + ", control transfer worked? " + success.ToString() + "\n");
@@ -567,6 +567,7 @@ namespace WindowsFormsApplication2
             else
             {
                 // Create log file
+                Directory.CreateDirectory(Path.GetDirectoryName(my_path_execution));
                 File.AppendAllText(my_path_execution, currentDate + " " + currentTime + " " + exception + System.Environment.NewLine);
 
             }
