@@ -223,7 +223,10 @@ namespace MonoUsb.Async.ControlIO
                 {
 
                     UsbDevice myUsbDevice;
-                    regDev.Open(out myUsbDevice);
+                    if (!regDev.Open(out myUsbDevice))
+                    {
+                        continue;
+                    }
                     byte[] description = new byte[255];
                     string result;
 
@@ -235,6 +238,7 @@ namespace MonoUsb.Async.ControlIO
                     {
                         Console.WriteLine("Failed retrieving device' serial number");
                     }
+                    myUsbDevice.Close();
 
 
                 }
@@ -389,7 +393,10 @@ namespace MonoUsb.Async.ControlIO
                 {
 
                     UsbDevice myUsbDevice;
-                    regDev.Open(out myUsbDevice);
+                    if (!regDev.Open(out myUsbDevice))
+                    {
+                        continue;
+                    }
                     byte[] description = new byte[255];
                     string result;
 
@@ -428,6 +435,7 @@ namespace MonoUsb.Async.ControlIO
                     {
                         Console.WriteLine("Failed");
                     }
+                    myUsbDevice.Close();
 
 
                 }
