@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -34,11 +35,14 @@ namespace USB_to_BR_converter.Tests
             }
         }
 
-        [Fact]
-        public void An_installation_folder_that_cannot_be_deleted_is_logged_with_date_and_time()
+        [Theory]
+        [InlineData("app")]
+        [InlineData("first_run/app")] // AppData\USB_BR_Converter does not exist yet
+        public void An_installation_folder_that_cannot_be_deleted_is_logged_with_date_and_time(string app_data)
         {
             using (Sandbox sandbox = new Sandbox())
             {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sandbox.Here(app_data));
                 sandbox.Write(Installation_folder + "/left_by_the_user.txt");
                 sandbox.Write(Installation_folder + "\\USB_2_BR_user_manual.pdf");
 
@@ -46,7 +50,8 @@ namespace USB_to_BR_converter.Tests
 
                 Assert.False(File.Exists(sandbox.Here(Installation_folder + "\\USB_2_BR_user_manual.pdf")));
                 Assert.True(Directory.Exists(sandbox.Here(Installation_folder)));
-                Assert.Matches(@"^\d{1,2}/\d{1,2}/\d{4} \d{1,2}:\d\d:\d\d [AP]M Uninstall: Couldnt delete the directory of the installation folder --> System.IO.IOException", sandbox.Log);
+                Assert.Matches(@"^\d{1,2}/\d{1,2}/\d{4} \d{1,2}:\d\d:\d\d [AP]M Uninstall: Couldnt delete the directory of the installation folder --> System.IO.IOException",
+                    Sandbox.ReadOrEmpty(sandbox.Here(app_data) + "\\USB_BR_Converter\\log.txt"));
             }
         }
     }

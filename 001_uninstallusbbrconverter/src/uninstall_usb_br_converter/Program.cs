@@ -21,6 +21,7 @@ namespace ConsoleApplication3
                 foreach (Process process in Process.GetProcessesByName("USB_to_BR_config_tool"))
                 {
                     process.Kill();
+                    process.WaitForExit();
                 }
                 System.IO.File.Delete(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Startup) + "\\USB_to_BR_config_tool.exe");
             
@@ -144,6 +145,7 @@ namespace ConsoleApplication3
             }
             else
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(complete_file_path));
                 System.IO.File.AppendAllText(complete_file_path, (current_date + " " + current_time + " " + exception) + Environment.NewLine);
             }
         }
