@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -46,7 +47,7 @@ namespace USB_to_BR_converter.Tests
                 string[] steps = Install(sandbox);
 
                 Assert.Equal(new[] { "DPInstx86.exe ", "LibUsbDotNet_Setup.2.2.8.exe " }, steps.Take(2));
-                Assert.Equal(new[] { "USB_to_BR_config_tool.exe ", "lan9500-wdf-v17.05.08.0.exe lan9500-wdf-v17.05.08.0.exe/quiet" }, steps.Skip(2).OrderBy(step => step, System.StringComparer.Ordinal));
+                Assert.Equal(new[] { "USB_to_BR_config_tool.exe ", "lan9500-wdf-v17.05.08.0.exe lan9500-wdf-v17.05.08.0.exe /quiet" }, steps.Skip(2).OrderBy(step => step, System.StringComparer.Ordinal));
                 Assert.Equal("\\USB_to_BR_config_tool.exe", File.ReadAllText(sandbox.Here("\\USB_to_BR_config_tool.exe")));
                 Assert.Equal("system32\\libusb-1.0.dll", File.ReadAllText(sandbox.Here("C:\\Windows\\System32\\libusb-1.0.dll")));
                 Assert.Equal("system32\\libusb0.dll", File.ReadAllText(sandbox.Here("C:\\Windows\\System32\\libusb0.dll")));
@@ -58,6 +59,27 @@ namespace USB_to_BR_converter.Tests
                 }
                 Assert.True(Directory.Exists(sandbox.AppData + "\\USB_BR_Converter"));
                 Assert.Equal("USB_2_BR_user_manual.pdf", File.ReadAllText(sandbox.InAppData("USB_2_BR_user_manual.pdf")));
+                Assert.Equal("", sandbox.Log);
+            }
+        }
+
+        [Fact]
+        public void A_reinstall_ends_the_running_config_tool_and_replaces_the_files_of_the_earlier_installation()
+        {
+            using (Sandbox sandbox = Package())
+            {
+                string[] installed = new[] { "\\USB_to_BR_config_tool.exe", "C:\\Windows\\System32\\libusb-1.0.dll", "C:\\Windows\\System32\\libusb0.dll",
+                    "C:\\Windows\\SysWOW64\\libusb-1.0.dll" }.Concat(Package_files.Where(file => file != "USB_2_BR_user_manual.pdf").Select(file => Program_files_folder + file)).ToArray();
+                foreach (string file in installed)
+                {
+                    sandbox.Write(file, "earlier installation");
+                }
+                Process config_tool = sandbox.Start("USB_to_BR_config_tool");
+
+                Install(sandbox);
+
+                Assert.True(config_tool.WaitForExit(10000));
+                Assert.DoesNotContain(installed, file => File.ReadAllText(sandbox.Here(file)) == "earlier installation");
                 Assert.Equal("", sandbox.Log);
             }
         }

@@ -59,6 +59,7 @@ namespace ConsoleApplication3
                     foreach (Process p in processes)
                     {
                         p.Kill();
+                        p.WaitForExit();
                     }
                     System.IO.File.Delete(Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\USB_to_BR_config_tool.exe");
                 }
@@ -73,7 +74,7 @@ namespace ConsoleApplication3
         {
             try
             {
-                System.IO.File.Copy("sys_wow64\\libusb-1.0.dll", "C:\\Windows\\SysWOW64\\libusb-1.0.dll");
+                System.IO.File.Copy("sys_wow64\\libusb-1.0.dll", "C:\\Windows\\SysWOW64\\libusb-1.0.dll", true);
             }
             catch (Exception e)
             {
@@ -85,8 +86,8 @@ namespace ConsoleApplication3
         {
             try
             {
-                System.IO.File.Copy("system32\\libusb-1.0.dll", "C:\\Windows\\System32\\libusb-1.0.dll" );
-                System.IO.File.Copy("system32\\libusb0.dll", "C:\\Windows\\System32\\libusb0.dll");
+                System.IO.File.Copy("system32\\libusb-1.0.dll", "C:\\Windows\\System32\\libusb-1.0.dll", true);
+                System.IO.File.Copy("system32\\libusb0.dll", "C:\\Windows\\System32\\libusb0.dll", true);
             }
             catch (Exception e)
             {
@@ -144,7 +145,7 @@ namespace ConsoleApplication3
 
             try
             {
-                System.IO.File.Copy("Configuration_Tools\\USB_to_BR_system_tray_app.exe", "C:\\Program Files\\Dordalix Engineering\\USB to BR Converter\\USB_to_BR_system_tray_app.exe");
+                System.IO.File.Copy("Configuration_Tools\\USB_to_BR_system_tray_app.exe", "C:\\Program Files\\Dordalix Engineering\\USB to BR Converter\\USB_to_BR_system_tray_app.exe", true);
             }
             catch (Exception e)
             {
@@ -153,7 +154,7 @@ namespace ConsoleApplication3
 
             try
             {
-                System.IO.File.Copy("Configuration_Tools\\install-filter-win.exe", "C:\\Program Files\\Dordalix Engineering\\USB to BR Converter\\install-filter-win.exe");
+                System.IO.File.Copy("Configuration_Tools\\install-filter-win.exe", "C:\\Program Files\\Dordalix Engineering\\USB to BR Converter\\install-filter-win.exe", true);
             }
             catch (Exception e)
             {
@@ -178,7 +179,7 @@ namespace ConsoleApplication3
 
             try
             {
-                System.IO.File.Copy("Configuration_Tools\\USB_to_BR_config_tool_relative.exe", "C:\\Program Files\\Dordalix Engineering\\USB to BR Converter\\USB_to_BR_config_tool_relative.exe");
+                System.IO.File.Copy("Configuration_Tools\\USB_to_BR_config_tool_relative.exe", "C:\\Program Files\\Dordalix Engineering\\USB to BR Converter\\USB_to_BR_config_tool_relative.exe", true);
             }
             catch (Exception e)
             {
@@ -187,7 +188,7 @@ namespace ConsoleApplication3
 
             try
             {
-                System.IO.File.Copy("Configuration_Tools\\uninstall_usb_br_converter.exe", "C:\\Program Files\\Dordalix Engineering\\USB to BR Converter\\uninstall_usb_br_converter.exe");
+                System.IO.File.Copy("Configuration_Tools\\uninstall_usb_br_converter.exe", "C:\\Program Files\\Dordalix Engineering\\USB to BR Converter\\uninstall_usb_br_converter.exe", true);
             }
             catch (Exception e)
             {
@@ -237,7 +238,7 @@ namespace ConsoleApplication3
         {
             try
             {
-                string arguments = "lan9500-wdf-v17.05.08.0.exe" + "/quiet";
+                string arguments = "lan9500-wdf-v17.05.08.0.exe" + " /quiet";
                 Process.Start("Configuration_Tools\\lan9500-wdf-v17.05.08.0.exe", arguments);
             }
             catch (Exception e)
