@@ -14,7 +14,7 @@ using System.Diagnostics;
 using System.Management;
 using System.IO;
 
-namespace MonoUsb.Async.ControlIO
+namespace USB_to_BR_config_tool
 {
     public class EventWatcherAsync
     {
@@ -1015,7 +1015,7 @@ namespace MonoUsb.Async.ControlIO
     }
 
 
-    class AsyncControlIO : ServiceBase
+    class Program : ServiceBase
     {
         static void Main(string[] args)
         {

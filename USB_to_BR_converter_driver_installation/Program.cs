@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-namespace ConsoleApplication3
+namespace USB_to_BR_converter_driver_installation
 {
     class Program
     {

@@ -1,6 +1,6 @@
-namespace WindowsFormsApplication2
+namespace USB_to_BR_system_tray_app
 {
-    partial class Form1
+    partial class Forms_View_Devices
     {
         private System.ComponentModel.IContainer components = null;
 
@@ -16,7 +16,7 @@ namespace WindowsFormsApplication2
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Forms_View_Devices));
             this.button1 = new System.Windows.Forms.Button();
             this.Close = new System.Windows.Forms.Button();
             this.notifyIcon1 = new System.Windows.Forms.NotifyIcon(this.components);
@@ -131,7 +131,7 @@ namespace WindowsFormsApplication2
             this.pictureBox1.TabIndex = 4;
             this.pictureBox1.TabStop = false;
             // 
-            // Form1
+            // Forms_View_Devices
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(33F, 65F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -146,9 +146,9 @@ namespace WindowsFormsApplication2
             this.Margin = new System.Windows.Forms.Padding(13, 12, 13, 12);
             this.MaximizeBox = false;
             this.MaximumSize = new System.Drawing.Size(330, 392);
-            this.Name = "Form1";
+            this.Name = "Forms_View_Devices";
             this.Text = "USB to BR converter";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.Forms_View_Devices_Load);
             this.quit.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);

@@ -14,16 +14,16 @@ using LibUsbDotNet.Info;
 using System.Diagnostics;
 using System.Diagnostics.Eventing;
 
-namespace WindowsFormsApplication2
+namespace USB_to_BR_system_tray_app
 {
-    public partial class Form1 : Form
+    public partial class Forms_View_Devices : Form
     {
 
         public static UsbDevice MyUsbDevice;
 
         public string serial_number = "";
 
-        public Form1(string application_name)
+        public Forms_View_Devices(string application_name)
         {
             InitializeComponent();
             this.WindowState = FormWindowState.Minimized;
@@ -143,7 +143,7 @@ namespace WindowsFormsApplication2
             this.Show();
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void Forms_View_Devices_Load(object sender, EventArgs e)
         {
 
         }

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-namespace WindowsFormsApplication2
+namespace USB_to_BR_system_tray_app
 {
     static class Program
     {
@@ -35,7 +35,7 @@ namespace WindowsFormsApplication2
             {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                Application.Run(new Form1(serial_number));
+                Application.Run(new Forms_View_Devices(serial_number));
             }
             else
             {

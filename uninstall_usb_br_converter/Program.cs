@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 
-namespace ConsoleApplication3
+namespace uninstall_usb_br_converter
 {
     class Program
     {

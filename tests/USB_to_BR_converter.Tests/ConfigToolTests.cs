@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using MonoUsb.Async.ControlIO;
+using USB_to_BR_config_tool;
 using Xunit;
 
 namespace USB_to_BR_converter.Tests

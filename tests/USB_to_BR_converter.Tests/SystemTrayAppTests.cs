@@ -5,12 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using WindowsFormsApplication2;
+using USB_to_BR_system_tray_app;
 using Xunit;
 
 namespace USB_to_BR_converter.Tests
 {
-    // The tray app runs here in the test's own process (Form1 as Program joins it), or as users run it (mono, a serial number).
+    // The tray app runs here in the test's own process (Forms_View_Devices as Program joins it), or as users run it (mono, a serial number).
     public class SystemTrayAppTests
     {
         // The register writes of set_master and set_slave: they differ in the link master/slave configuration.
@@ -28,12 +28,12 @@ namespace USB_to_BR_converter.Tests
             return sandbox;
         }
 
-        static T Field<T>(Form1 form, string name)
+        static T Field<T>(Forms_View_Devices form, string name)
         {
-            return (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            return (T)typeof(Forms_View_Devices).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
-        static void Click(Form1 form, string control)
+        static void Click(Forms_View_Devices form, string control)
         {
             object item = Field<object>(form, control);
             item.GetType().GetMethod("PerformClick").Invoke(item, null);
@@ -47,7 +47,7 @@ namespace USB_to_BR_converter.Tests
             {
                 timer.Tick += (sender, e) =>
                 {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => !(form is Form1)).ToList())
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => !(form is Forms_View_Devices)).ToList())
                     {
                         captions.Add(box.Text);
                         box.Close();
@@ -107,7 +107,7 @@ namespace USB_to_BR_converter.Tests
             {
                 string converter = sandbox.Write("bus/0424-9E00-SN1");
 
-                using (Form1 form = new Form1("SN1"))
+                using (Forms_View_Devices form = new Forms_View_Devices("SN1"))
                 {
                     Assert.Equal("USB-BR SN  SN1", form.Text);
                     Assert.Equal("USB-BR SN SN1", Field<NotifyIcon>(form, "notifyIcon1").Text);
@@ -126,7 +126,7 @@ namespace USB_to_BR_converter.Tests
             {
                 string converter = sandbox.Write("bus/0424-9E00-SN1");
 
-                using (new Form1("SN1"))
+                using (new Forms_View_Devices("SN1"))
                 {
                 }
 
@@ -143,7 +143,7 @@ namespace USB_to_BR_converter.Tests
                 string converter = sandbox.Write("bus/0424-9E00-SN1");
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sandbox.Here("first_run/app"));
 
-                using (new Form1("SN1"))
+                using (new Forms_View_Devices("SN1"))
                 {
                 }
 
@@ -165,7 +165,7 @@ namespace USB_to_BR_converter.Tests
                 string converter = sandbox.Write("bus/0424-9E00-SN1");
                 string other_converter = sandbox.Write("bus/0424-9E00-SN2");
 
-                using (Form1 form = new Form1("SN1"))
+                using (Forms_View_Devices form = new Forms_View_Devices("SN1"))
                 {
                     File.WriteAllText(converter, "");
                     Click(form, control);
@@ -185,7 +185,7 @@ namespace USB_to_BR_converter.Tests
                 string other_converter = sandbox.Write("bus/0424-9E00-SN1");
                 string not_a_converter = sandbox.Write("bus/046D-C077-SN2");
 
-                List<string> message_boxes = Closing_message_boxes(() => new Form1("SN3").Dispose());
+                List<string> message_boxes = Closing_message_boxes(() => new Forms_View_Devices("SN3").Dispose());
 
                 Assert.Single(message_boxes);
                 Assert.Contains("System tray: USB to Br conveter device not found in set_master method --> System.NullReferenceException", sandbox.Log);
@@ -202,7 +202,7 @@ namespace USB_to_BR_converter.Tests
                 // Process.Start maps AppData\USB_BR_Converter\USB_2_BR_user_manual.pdf to this path; a script there stands in for the PDF reader.
                 string manual = sandbox.Write("app/USB_BR_Converter/USB_2_BR_user_manual.pdf", "#!/bin/sh\ntouch \"$0.opened\"\n");
 
-                using (Form1 form = new Form1("SN1"))
+                using (Forms_View_Devices form = new Forms_View_Devices("SN1"))
                 {
                     Click(form, "help");
                     Assert.True(Sandbox.WaitFor(() => File.Exists(manual + ".opened")));
@@ -240,7 +240,7 @@ namespace USB_to_BR_converter.Tests
                             }
                             return;
                         }
-                        Form1 form = Application.OpenForms.OfType<Form1>().Single();
+                        Forms_View_Devices form = Application.OpenForms.OfType<Forms_View_Devices>().Single();
                         tray_icon = Field<NotifyIcon>(form, "notifyIcon1");
                         visible.Add(form.Visible);
                         Click(form, "Close");
@@ -253,7 +253,7 @@ namespace USB_to_BR_converter.Tests
                     };
                     timer.Start();
 
-                    typeof(Form1).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "SN1" } });
+                    typeof(Forms_View_Devices).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "SN1" } });
                 }
 
                 Assert.Equal(0, ticks_after_quit);
