@@ -17,60 +17,60 @@ namespace USB_to_BR_system_tray_app
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Forms_View_Devices));
-            this.button1 = new System.Windows.Forms.Button();
-            this.Close = new System.Windows.Forms.Button();
+            this.master_button = new System.Windows.Forms.Button();
+            this.send_to_system_tray = new System.Windows.Forms.Button();
             this.notifyIcon1 = new System.Windows.Forms.NotifyIcon(this.components);
-            this.quit = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.tray_menu = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.set_to_master = new System.Windows.Forms.ToolStripMenuItem();
             this.set_to_slave = new System.Windows.Forms.ToolStripMenuItem();
             this.application_quit = new System.Windows.Forms.ToolStripMenuItem();
-            this.button2 = new System.Windows.Forms.Button();
+            this.slave_button = new System.Windows.Forms.Button();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.help = new System.Windows.Forms.Button();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
-            this.quit.SuspendLayout();
+            this.tray_menu.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.SuspendLayout();
             // 
-            // button1
+            // master_button
             // 
-            this.button1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.button1.Location = new System.Drawing.Point(62, 107);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(167, 59);
-            this.button1.TabIndex = 1;
-            this.button1.Text = "Master";
-            this.toolTip1.SetToolTip(this.button1, "Used to configure the device to work as a Master");
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.master_button.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.master_button.Location = new System.Drawing.Point(62, 107);
+            this.master_button.Name = "master_button";
+            this.master_button.Size = new System.Drawing.Size(167, 59);
+            this.master_button.TabIndex = 1;
+            this.master_button.Text = "Master";
+            this.toolTip1.SetToolTip(this.master_button, "Used to configure the device to work as a Master");
+            this.master_button.UseVisualStyleBackColor = true;
+            this.master_button.Click += new System.EventHandler(this.master_button_Click);
             // 
-            // Close
+            // send_to_system_tray
             // 
-            this.Close.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.Close.Location = new System.Drawing.Point(184, 323);
-            this.Close.Name = "Close";
-            this.Close.Size = new System.Drawing.Size(117, 25);
-            this.Close.TabIndex = 2;
-            this.Close.Text = "Send to System Tray";
-            this.Close.UseVisualStyleBackColor = true;
-            this.Close.Click += new System.EventHandler(this.Hide_Click);
+            this.send_to_system_tray.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.send_to_system_tray.Location = new System.Drawing.Point(184, 323);
+            this.send_to_system_tray.Name = "send_to_system_tray";
+            this.send_to_system_tray.Size = new System.Drawing.Size(117, 25);
+            this.send_to_system_tray.TabIndex = 2;
+            this.send_to_system_tray.Text = "Send to System Tray";
+            this.send_to_system_tray.UseVisualStyleBackColor = true;
+            this.send_to_system_tray.Click += new System.EventHandler(this.Hide_Click);
             // 
             // notifyIcon1
             // 
-            this.notifyIcon1.ContextMenuStrip = this.quit;
+            this.notifyIcon1.ContextMenuStrip = this.tray_menu;
             this.notifyIcon1.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIcon1.Icon")));
             this.notifyIcon1.Visible = true;
             this.notifyIcon1.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.notifyIcon1_MouseDoubleClick);
             // 
-            // quit
+            // tray_menu
             // 
-            this.quit.ImageScalingSize = new System.Drawing.Size(20, 20);
-            this.quit.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.tray_menu.ImageScalingSize = new System.Drawing.Size(20, 20);
+            this.tray_menu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.set_to_master,
             this.set_to_slave,
             this.application_quit});
-            this.quit.Name = "contextMenuStrip1";
-            this.quit.Size = new System.Drawing.Size(171, 82);
+            this.tray_menu.Name = "tray_menu";
+            this.tray_menu.Size = new System.Drawing.Size(171, 82);
             // 
             // set_to_master
             // 
@@ -96,17 +96,17 @@ namespace USB_to_BR_system_tray_app
             this.application_quit.Text = "Quit";
             this.application_quit.Click += new System.EventHandler(this.quit_on_Click);
             // 
-            // button2
+            // slave_button
             // 
-            this.button2.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.button2.Location = new System.Drawing.Point(62, 187);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(167, 59);
-            this.button2.TabIndex = 5;
-            this.button2.Text = "Slave";
-            this.toolTip1.SetToolTip(this.button2, "Used to configure the device to work as a Slave");
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.slave_button.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.slave_button.Location = new System.Drawing.Point(62, 187);
+            this.slave_button.Name = "slave_button";
+            this.slave_button.Size = new System.Drawing.Size(167, 59);
+            this.slave_button.TabIndex = 5;
+            this.slave_button.Text = "Slave";
+            this.toolTip1.SetToolTip(this.slave_button, "Used to configure the device to work as a Slave");
+            this.slave_button.UseVisualStyleBackColor = true;
+            this.slave_button.Click += new System.EventHandler(this.slave_button_Click);
             // 
             // toolTip1
             // 
@@ -137,10 +137,10 @@ namespace USB_to_BR_system_tray_app
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(312, 345);
             this.Controls.Add(this.help);
-            this.Controls.Add(this.button2);
+            this.Controls.Add(this.slave_button);
             this.Controls.Add(this.pictureBox1);
-            this.Controls.Add(this.Close);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.send_to_system_tray);
+            this.Controls.Add(this.master_button);
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 34F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(13, 12, 13, 12);
@@ -149,19 +149,19 @@ namespace USB_to_BR_system_tray_app
             this.Name = "Forms_View_Devices";
             this.Text = "USB to BR converter";
             this.Load += new System.EventHandler(this.Forms_View_Devices_Load);
-            this.quit.ResumeLayout(false);
+            this.tray_menu.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);
 
         }
 
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.Button Close;
+        private System.Windows.Forms.Button master_button;
+        private System.Windows.Forms.Button send_to_system_tray;
         private System.Windows.Forms.NotifyIcon notifyIcon1;
         private System.Windows.Forms.PictureBox pictureBox1;
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Button slave_button;
         private System.Windows.Forms.ToolTip toolTip1;
-        private System.Windows.Forms.ContextMenuStrip quit;
+        private System.Windows.Forms.ContextMenuStrip tray_menu;
         private System.Windows.Forms.ToolStripMenuItem set_to_master;
         private System.Windows.Forms.ToolStripMenuItem set_to_slave;
         private System.Windows.Forms.ToolStripMenuItem application_quit;

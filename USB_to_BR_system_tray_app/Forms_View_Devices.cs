@@ -121,7 +121,7 @@ namespace USB_to_BR_system_tray_app
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void master_button_Click(object sender, EventArgs e)
         {
             configure_tray_to_master();
             set_device_config_to_master();
@@ -148,7 +148,7 @@ namespace USB_to_BR_system_tray_app
 
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void slave_button_Click(object sender, EventArgs e)
         {
             configure_tray_to_slave();
             set_device_config_to_slave();
@@ -577,11 +577,11 @@ namespace USB_to_BR_system_tray_app
 
         public void configure_tray_to_master()
         {
-            this.button1.Enabled = false;
-            this.button2.Enabled = false;
+            this.master_button.Enabled = false;
+            this.slave_button.Enabled = false;
 
-            this.button1.BackColor = Color.LightBlue;
-            this.button2.BackColor = default(Color);
+            this.master_button.BackColor = Color.LightBlue;
+            this.slave_button.BackColor = default(Color);
 
             set_to_master.BackColor = System.Drawing.Color.Gray;
             set_to_master.Checked = true;
@@ -593,8 +593,8 @@ namespace USB_to_BR_system_tray_app
             System.Threading.Thread.Sleep(2000);
             System.Windows.Forms.Application.DoEvents();
 
-            this.button1.Enabled = true;
-            this.button2.Enabled = true;
+            this.master_button.Enabled = true;
+            this.slave_button.Enabled = true;
 
         }
 
@@ -606,18 +606,18 @@ namespace USB_to_BR_system_tray_app
             set_to_master.BackColor = default(Color);
             set_to_master.Checked = false;
 
-            this.button1.BackColor = default(Color);
-            this.button2.BackColor = Color.LightBlue;
+            this.master_button.BackColor = default(Color);
+            this.slave_button.BackColor = Color.LightBlue;
 
-            this.button1.Enabled = false;
-            this.button2.Enabled = false;
+            this.master_button.Enabled = false;
+            this.slave_button.Enabled = false;
 
             set_slave();
 
             System.Threading.Thread.Sleep(2000);
 
-            this.button1.Enabled = true;
-            this.button2.Enabled = true;
+            this.master_button.Enabled = true;
+            this.slave_button.Enabled = true;
         
         }
 

@@ -154,9 +154,9 @@ namespace USB_to_BR_converter.Tests
         }
 
         [Theory]
-        [InlineData("button1", "Slave", "Master")]
+        [InlineData("master_button", "Slave", "Master")]
         [InlineData("set_to_master", "Slave", "Master")]
-        [InlineData("button2", "Master", "Slave")]
+        [InlineData("slave_button", "Master", "Slave")]
         [InlineData("set_to_slave", "Master", "Slave")]
         public void Master_and_Slave_by_button_or_tray_menu_set_the_converter_and_its_line_in_config_txt(string control, string mode_before, string mode)
         {
@@ -243,7 +243,7 @@ namespace USB_to_BR_converter.Tests
                         Forms_View_Devices form = Application.OpenForms.OfType<Forms_View_Devices>().Single();
                         tray_icon = Field<NotifyIcon>(form, "notifyIcon1");
                         visible.Add(form.Visible);
-                        Click(form, "Close");
+                        Click(form, "send_to_system_tray");
                         visible.Add(form.Visible);
                         typeof(NotifyIcon).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
                             .Invoke(tray_icon, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
