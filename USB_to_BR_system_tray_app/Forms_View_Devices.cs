@@ -23,31 +23,31 @@ namespace USB_to_BR_system_tray_app
 
         public string serial_number = "";
 
-        public Forms_View_Devices(string application_name)
+        public Forms_View_Devices(string serial_number)
         {
             InitializeComponent();
             this.WindowState = FormWindowState.Minimized;
             this.Hide();
             this.Visible = true;
-            this.Text = "USB-BR SN  " + application_name;
-            notifyIcon1.Text = "USB-BR SN " + application_name;
+            this.Text = "USB-BR SN  " + serial_number;
+            notifyIcon1.Text = "USB-BR SN " + serial_number;
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
             this.BackColor = System.Drawing.Color.White;
-            this.serial_number = application_name;
+            this.serial_number = serial_number;
 
 
             //Comming from config file
             bool master = true;
-            string programdata = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            string my_path = @"\USB_BR_Converter\config.txt";
-            string my_path_execution = programdata + my_path;
+            string app_data_path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+            string sub_path = @"\USB_BR_Converter\config.txt";
+            string config_file_path = app_data_path + sub_path;
 
-            bool file_exist = File.Exists(my_path_execution);
+            bool file_exist = File.Exists(config_file_path);
             bool device_found = false;
 
             if (file_exist)
             {
-                using (StreamReader sr = File.OpenText(my_path_execution))
+                using (StreamReader sr = File.OpenText(config_file_path))
                 {
                     string line = "";
                     while ((line = sr.ReadLine()) != null)
@@ -80,7 +80,7 @@ namespace USB_to_BR_system_tray_app
                 if (!device_found)
                 {
                     //Add the progrm data entry 
-                    File.AppendAllText(my_path_execution, this.serial_number + " Master" + System.Environment.NewLine);
+                    File.AppendAllText(config_file_path, this.serial_number + " Master" + System.Environment.NewLine);
 
                     // Configuration of the tray will be set by default as master if not found in file
 
@@ -111,9 +111,9 @@ namespace USB_to_BR_system_tray_app
                 try
                 {
                     // Create the file
-                    File.Create(my_path_execution).Dispose();
+                    File.Create(config_file_path).Dispose();
 
-                    File.AppendAllText(my_path_execution, this.serial_number + " Master" + System.Environment.NewLine);
+                    File.AppendAllText(config_file_path, this.serial_number + " Master" + System.Environment.NewLine);
                 } catch (Exception e)
                 {
                     write_error_in_log_file("System tray: Didn't find the config file and was not able to create it afterwards --> " + e);
@@ -191,15 +191,15 @@ namespace USB_to_BR_system_tray_app
 
         private void help_Click(object sender, EventArgs e)
         {
-            //Starts the PDF reader and opens the user manual from the programdata folder
+            //Starts the PDF reader and opens the user manual from the AppData folder
 
-            string programdata = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            string my_path = @"\USB_BR_Converter\USB_2_BR_user_manual.pdf";
-            string my_path_execution = programdata + my_path;
+            string app_data_path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+            string sub_path = @"\USB_BR_Converter\USB_2_BR_user_manual.pdf";
+            string manual_file_path = app_data_path + sub_path;
 
             try
             {
-                Process.Start(my_path_execution);
+                Process.Start(manual_file_path);
             }
             catch (Exception r)
             {
@@ -428,15 +428,15 @@ namespace USB_to_BR_system_tray_app
         {
 
 
-            string programdata = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            string my_path = @"\USB_BR_Converter\config.txt";
-            string my_path_execution = programdata + my_path;
+            string app_data_path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+            string sub_path = @"\USB_BR_Converter\config.txt";
+            string config_file_path = app_data_path + sub_path;
 
-            bool file_exist = File.Exists(my_path_execution);
+            bool file_exist = File.Exists(config_file_path);
 
             if (file_exist)
             {
-                using (StreamReader sr = File.OpenText(my_path_execution))
+                using (StreamReader sr = File.OpenText(config_file_path))
                 {
                     string line = "";
                     while ((line = sr.ReadLine()) != null)
@@ -459,7 +459,7 @@ namespace USB_to_BR_system_tray_app
                                 string textToSearch = this.serial_number + " Slave";
                                 string textToReplace = this.serial_number + " Master";
 
-                                File.WriteAllText(my_path_execution, Regex.Replace(File.ReadAllText(my_path_execution), textToSearch, textToReplace));
+                                File.WriteAllText(config_file_path, Regex.Replace(File.ReadAllText(config_file_path), textToSearch, textToReplace));
                             }
 
                             break;
@@ -475,7 +475,7 @@ namespace USB_to_BR_system_tray_app
                 {
                 // Create the file
                    
-                    File.Create(my_path_execution).Dispose();
+                    File.Create(config_file_path).Dispose();
                    
 
                 }
@@ -489,15 +489,15 @@ namespace USB_to_BR_system_tray_app
         private void set_device_config_to_slave()
         {
 
-            string programdata = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            string my_path = @"\USB_BR_Converter\config.txt";
-            string my_path_execution = programdata + my_path;
+            string app_data_path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+            string sub_path = @"\USB_BR_Converter\config.txt";
+            string config_file_path = app_data_path + sub_path;
 
-            bool file_exist = File.Exists(my_path_execution);
+            bool file_exist = File.Exists(config_file_path);
 
             if (file_exist)
             {
-                using (StreamReader sr = File.OpenText(my_path_execution))
+                using (StreamReader sr = File.OpenText(config_file_path))
                 {
                     string line = "";
                     while ((line = sr.ReadLine()) != null)
@@ -520,7 +520,7 @@ namespace USB_to_BR_system_tray_app
                                 string textToSearch = this.serial_number + " Master";
                                 string textToReplace = this.serial_number + " Slave";
 
-                                File.WriteAllText(my_path_execution, Regex.Replace(File.ReadAllText(my_path_execution), textToSearch, textToReplace));
+                                File.WriteAllText(config_file_path, Regex.Replace(File.ReadAllText(config_file_path), textToSearch, textToReplace));
                             }
                             break;
                         }
@@ -534,7 +534,7 @@ namespace USB_to_BR_system_tray_app
                 try
                 {
                     // Create the file
-                    File.Create(my_path_execution).Dispose();
+                    File.Create(config_file_path).Dispose();
 
 
                 }
@@ -548,12 +548,12 @@ namespace USB_to_BR_system_tray_app
         public static void write_error_in_log_file(string exception)
         {
 
-            string programdata = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            string my_path = @"\USB_BR_Converter\log.txt";
-            string my_path_execution = programdata + my_path;
+            string app_data_path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+            string sub_path = @"\USB_BR_Converter\log.txt";
+            string log_file_path = app_data_path + sub_path;
 
 
-            bool file_exist = File.Exists(my_path_execution);
+            bool file_exist = File.Exists(log_file_path);
 
             string currentDate = System.DateTime.Now.ToString("d/M/yyyy");
             string currentTime = System.DateTime.Now.ToString("h:mm:ss tt");
@@ -562,13 +562,13 @@ namespace USB_to_BR_system_tray_app
             if (file_exist)
             {
 
-                File.AppendAllText(my_path_execution, currentDate + " " + currentTime + " " + exception + System.Environment.NewLine);
+                File.AppendAllText(log_file_path, currentDate + " " + currentTime + " " + exception + System.Environment.NewLine);
             }
             else
             {
                 // Create log file
-                Directory.CreateDirectory(Path.GetDirectoryName(my_path_execution));
-                File.AppendAllText(my_path_execution, currentDate + " " + currentTime + " " + exception + System.Environment.NewLine);
+                Directory.CreateDirectory(Path.GetDirectoryName(log_file_path));
+                File.AppendAllText(log_file_path, currentDate + " " + currentTime + " " + exception + System.Environment.NewLine);
 
             }
 
