@@ -70,10 +70,7 @@ namespace USB_to_BR_config_tool
             Console.WriteLine("Event arrived !");
 
             List<string> initial_devices = new List<string>(usb_devices_plugged_in.Keys);
-            List<string> devices_plugged_now = new List<string>();
-
-
-            devices_plugged_now = devices_plugged_in_now();
+            List<string> devices_plugged_now = devices_plugged_in_now();
 
             if (devices_plugged_now.Count!= 0 & ( devices_plugged_now.Count != initial_devices.Count))
             {
@@ -143,7 +140,6 @@ namespace USB_to_BR_config_tool
 
         private void device_is_unplugged()
         {           
-            List<byte> device_to_remove = new List<byte>();
 
 
             if (usb_devices_plugged_in.Count == 0)
@@ -179,8 +175,7 @@ namespace USB_to_BR_config_tool
             }
             else if (usb_devices_plugged_in.Count != 0 & ( usb_devices_plugged_in.Count != 1))
             {
-                List<string> devices_plugged_now = new List<string>();
-                devices_plugged_now = devices_plugged_in_now();
+                List<string> devices_plugged_now = devices_plugged_in_now();
 
                 if(devices_plugged_now.Count == usb_devices_plugged_in.Count)
                 {
@@ -215,7 +210,7 @@ namespace USB_to_BR_config_tool
         }
         private static List<string> devices_plugged_in_now()
         {
-            List<string> device_search_one = new List<string>();
+            List<string> serial_numbers = new List<string>();
 
             if (UsbDevice.AllDevices.FindAll(new UsbDeviceFinder(0x0424, 0x9E00)).Count != 0 )
             {
@@ -227,12 +222,11 @@ namespace USB_to_BR_config_tool
                     {
                         continue;
                     }
-                    byte[] description = new byte[255];
                     string result;
 
                     if (myUsbDevice.GetString(out result, 0x0409, 3))
                     {
-                        device_search_one.Add(result);
+                        serial_numbers.Add(result);
                     }
                     else
                     {
@@ -245,7 +239,7 @@ namespace USB_to_BR_config_tool
             }
 
 
-            return device_search_one;
+            return serial_numbers;
 
 
         }
@@ -314,7 +308,6 @@ namespace USB_to_BR_config_tool
 
 
         /**
-         * STEP 5. IMPLEMENT FUNCTION TO WRITE INTO SPECIFIC REGISTERS 
          * This function writes to specific registers 
          **/
         private static bool  write_register(short register, byte[] bytes, UsbDevice device_to_configure)
@@ -324,7 +317,6 @@ namespace USB_to_BR_config_tool
             int index_for_transfer_buffer = 0;
 
             IntPtr transferBuffer = Marshal.AllocHGlobal(bytes.Length);
-            transferBuffer = Marshal.AllocHGlobal(bytes.Length);
             Marshal.Copy(bytes, 0, transferBuffer, bytes.Length);
 
             UsbSetupPacket setupPacket = new UsbSetupPacket(
@@ -348,7 +340,6 @@ namespace USB_to_BR_config_tool
 
 
         /**
-         * STEP 6. IMPLEMENT FUNCTION TO READ FROM SPECIFIC REGISTERS 
          * This function reads from specific registers 
          **/
         private static byte[] read_register(short register)
@@ -358,9 +349,6 @@ namespace USB_to_BR_config_tool
             IntPtr transferBuffer = Marshal.AllocHGlobal(data.Length);
             bool read_register = false;
 
-
-
-            transferBuffer = Marshal.AllocHGlobal(data.Length);
 
             UsbSetupPacket setupPacket = new UsbSetupPacket(
                                                                                         (int)(UsbCtrlFlags.RequestType_Vendor | UsbCtrlFlags.Direction_In),
@@ -397,7 +385,6 @@ namespace USB_to_BR_config_tool
                     {
                         continue;
                     }
-                    byte[] description = new byte[255];
                     string result;
 
                     if (myUsbDevice.GetString(out result, 0x0409, 3))
@@ -456,11 +443,11 @@ namespace USB_to_BR_config_tool
             string sub_path = @"\USB_BR_Converter\log.txt";
             string log_file_path = appData_path + sub_path;
 
-            bool folder_exists = File.Exists(log_file_path);
+            bool file_exists = File.Exists(log_file_path);
             string current_date = DateTime.Now.ToString("d/M/yyyy");
             string current_time = DateTime.Now.ToString("h:mm:ss tt");
 
-            if(folder_exists)
+            if(file_exists)
             {
                 File.AppendAllText(log_file_path, current_date +" " + current_time + " "+ exception + Environment.NewLine);
             }
@@ -503,9 +490,6 @@ namespace USB_to_BR_config_tool
 
 
             byte[] bytes = new byte[4];
-            IntPtr transfer_buffer = Marshal.AllocHGlobal(bytes.Length);
-
-
 
             Console.WriteLine("\n Trying to read Broadcom LRE PHY Identifier \n");
             bytes = new byte[4];
@@ -513,9 +497,6 @@ namespace USB_to_BR_config_tool
             bytes[1] = 0x08;
             bytes[2] = 0x00;
             bytes[3] = 0x00;
-
-            transfer_buffer = Marshal.AllocHGlobal(bytes.Length);
-            Marshal.Copy(bytes, 0, transfer_buffer, bytes.Length);
 
             Console.WriteLine("\n Trying to read Broadcom LRE PHY Identifier \n");
             bytes = new byte[4];
@@ -1024,7 +1005,7 @@ namespace USB_to_BR_config_tool
 
 
 
-            EventWatcherAsync pro = new EventWatcherAsync();
+            EventWatcherAsync event_watcher = new EventWatcherAsync();
 
 
 

@@ -20,7 +20,7 @@ namespace USB_to_BR_converter_driver_installation
 
             copy_lib_usb_dlls_to_syswow64();
 
-            create_directory_conifig_files_c();
+            create_directory_config_files_c();
 
             copy_config_files_to_c();
 
@@ -122,7 +122,7 @@ namespace USB_to_BR_converter_driver_installation
             }
         }
 
-        public static void create_directory_conifig_files_c()
+        public static void create_directory_config_files_c()
         {
             try
             {
@@ -221,10 +221,6 @@ namespace USB_to_BR_converter_driver_installation
                 //
                 string AppData_folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string Converter_folder = AppData_folder + "\\USB_BR_Converter";
-                string config_file_path = "\\" + "USB_BR_Converter" + "\\" + "config.txt";
-                string all_config_path = AppData_folder + config_file_path;
-                System.IO.Directory.CreateDirectory(Converter_folder);
-
                 System.IO.Directory.CreateDirectory(Converter_folder);
             }
             catch (Exception e)
@@ -251,20 +247,20 @@ namespace USB_to_BR_converter_driver_installation
         {
             string AppData_folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
-            string config_file_path = "\\" + "USB_BR_Converter" + "\\" + "log.txt";
-            string all_config_path = AppData_folder + config_file_path;
-            bool file_exists = System.IO.File.Exists(all_config_path);
+            string log_sub_path = "\\" + "USB_BR_Converter" + "\\" + "log.txt";
+            string log_file_path = AppData_folder + log_sub_path;
+            bool file_exists = System.IO.File.Exists(log_file_path);
 
             string date = DateTime.Now.ToString("d/M/yyyy");
             string time = DateTime.Now.ToString("h:mm:ss tt");
 
             if (file_exists == false)
             {
-                System.IO.File.AppendAllText(all_config_path, date + " " + time + " " + exception + Environment.NewLine);
+                System.IO.File.AppendAllText(log_file_path, date + " " + time + " " + exception + Environment.NewLine);
             }
             else
             {
-                System.IO.File.AppendAllText(all_config_path, date + " " + time + " " + exception + Environment.NewLine);
+                System.IO.File.AppendAllText(log_file_path, date + " " + time + " " + exception + Environment.NewLine);
             }
         }
     }

@@ -52,8 +52,7 @@ namespace USB_to_BR_system_tray_app
                     string line = "";
                     while ((line = sr.ReadLine()) != null)
                     {
-                        string device_sn = "";
-                        device_sn = line.Split(' ')[0];
+                        string device_sn = line.Split(' ')[0];
                         string device_config = "";
 
                         if (device_sn != "") {
@@ -280,14 +279,12 @@ namespace USB_to_BR_system_tray_app
             // ControlTransfer
 
             IntPtr buffer = Marshal.AllocHGlobal(bytes.Length);
-
-            buffer = Marshal.AllocHGlobal(bytes.Length);
             Marshal.Copy(bytes, 0, buffer, bytes.Length);
 
 
             // send raide command packet
 
-            UsbSetupPacket setup_packet = new UsbSetupPacket(0x40, 0xA0, 0, register, 0x04);
+            UsbSetupPacket setup_packet = new UsbSetupPacket((int)(UsbCtrlFlags.RequestType_Vendor | UsbCtrlFlags.Direction_Out), 0xA0, 0, register, 0x04);
 
 
             int length_transferred;
@@ -441,8 +438,7 @@ namespace USB_to_BR_system_tray_app
                     string line = "";
                     while ((line = sr.ReadLine()) != null)
                     {
-                        string device_sn = "";
-                        device_sn = line.Split(' ')[0];
+                        string device_sn = line.Split(' ')[0];
                         string device_config = "";
 
                         if (device_sn != "")
@@ -502,8 +498,7 @@ namespace USB_to_BR_system_tray_app
                     string line = "";
                     while ((line = sr.ReadLine()) != null)
                     {
-                        string device_sn = "";
-                        device_sn = line.Split(' ')[0];
+                        string device_sn = line.Split(' ')[0];
                         string device_config = "";
 
                         if (device_sn != "")

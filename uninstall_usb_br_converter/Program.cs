@@ -132,8 +132,8 @@ namespace uninstall_usb_br_converter
         public static void write_error_in_log_file(string exception)
         {
             string app_Data_folder_path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            string xml_file_path = "\\USB_BR_Converter\\log.txt";
-            string complete_file_path = app_Data_folder_path + xml_file_path;
+            string log_sub_path = "\\USB_BR_Converter\\log.txt";
+            string complete_file_path = app_Data_folder_path + log_sub_path;
 
             bool file_exist = System.IO.File.Exists(complete_file_path);
             String current_date = DateTime.Now.ToString("d/M/yyyy");
